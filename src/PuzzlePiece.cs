@@ -138,6 +138,7 @@ public class PuzzlePiece : MonoBehaviour {
 
 
     public void MoveFailed() {
-
+        // A short shake shows the refused move and ends at the piece's own rotation.
+        transform.DOShakeRotation(0.5f, new Vector3(0, 0, 20), 10, 30, true);
     }
 }

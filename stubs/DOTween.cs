@@ -169,7 +169,7 @@ namespace DG.Tweening {
         internal override void Show(float time) {
             var order = time >= shown ? items : Enumerable.Reverse(items).ToList();
             foreach (var (at, tween) in order) {
-                if (time >= at || tween.started) {
+                if (time >= at || tween.elapsed > 0) {
                     tween.Goto(Math.Clamp(time - at, 0, tween.FullDuration));
                 }
             }

@@ -1,6 +1,9 @@
 using System;
+using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -31,5 +34,123 @@ public class GameTests {
                 Near(new Vector3(1, 1, 1), piece.transform.localScale);
             }
         }
+    }
+
+    /// <summary>
+    /// Lays the board out as (x + 2y) % 3 of the three Production prefabs, which holds no run, but for
+    /// Production3 at (1, 7), then the given changes: swapping (2, 7) and (3, 7) lines up three in the bottom row.
+    /// </summary>
+    static PuzzleBoard Puzzle(params (int x, int y, int prefab)[] changes) {
+        Load("Puzzle");
+        var board = GameObject.Find("Board").GetComponent<PuzzleBoard>();
+        for (int x = 0; x < 8; x++) {
+            for (int y = 0; y < 8; y++) {
+                Place(board, x, y, x == 1 && y == 7 ? 2 : (x + 2 * y) % 3);
+            }
+        }
+        foreach (var (x, y, prefab) in changes) {
+            Place(board, x, y, prefab);
+        }
+        Engine.Run(1);
+        return board;
+    }
+
+    static void Place(PuzzleBoard board, int x, int y, int prefab) {
+        var piece = UnityEngine.Object.Instantiate(board.puzzlePiecePrefabs[prefab], board.transform, false);
+        piece.board = board;
+        piece.MoveToPosition(new Vector2(x, y));
+    }
+
+    static void Click(int x, int y, int button = 0) => Engine.Click(x, -y, button);
+
+    [Fact]
+    public void ClickedNeighboursTradeCellsAndGlide() {
+        var board = Puzzle();
+        PuzzlePiece a = board.board[4, 0], b = board.board[5, 0];
+        Click(4, 0);
+        Click(5, 0);
+        Assert.Same(b, board.board[4, 0]);
+        Assert.Same(a, board.board[5, 0]);
+        Engine.Run(0.6f);
+        Near(new Vector3(5, 0, 0), a.transform.localPosition);
+        Near(new Vector3(4, 0, 0), b.transform.localPosition);
+        Assert.False(board.Busy);
+    }
+
+    [Fact]
+    public void RefusedSwapLeavesBothPiecesAndShakes() {
+        var board = Puzzle();
+        PuzzlePiece a = board.board[4, 0], b = board.board[5, 0], c = board.board[6, 0];
+        Click(4, 0);
+        Click(6, 0);
+        Engine.Run(0.1f);
+        Assert.NotEqual(0, a.transform.eulerAngles.z);
+        Engine.Run(0.5f);
+        b.movable = false;
+        Click(4, 0);
+        Click(5, 0);
+        Engine.Run(1);
+        Assert.Same(a, board.board[4, 0]);
+        Assert.Same(b, board.board[5, 0]);
+        Assert.Same(c, board.board[6, 0]);
+        Near(new Vector3(4, 0, 0), a.transform.localPosition);
+        Near(new Vector3(0, 0, 0), a.transform.eulerAngles);
+    }
+
+    [Fact]
+    public void RunOfThreeClearsScoresAndLeavesBreaks() {
+        var board = Puzzle();
+        int breaks = Engine.objects.Count(o => o.name == "Break(Clone)");
+        Click(2, 7);
+        Click(3, 7);
+        Engine.Run(0.6f);
+        Assert.Equal(3ul, board.Score);
+        Assert.Equal("Score: 3", GameObject.Find("Score Text").GetComponent<Text>().text);
+        var added = Engine.objects.Where(o => o.name == "Break(Clone)").Skip(breaks).ToList();
+        Assert.Equal(3, added.Count);
+        for (int x = 0; x < 3; x++) {
+            Near(new Vector3(x, -7, 1), added[x].transform.position);
+        }
+    }
+
+    [Fact]
+    public void PiecesFallStoneLeavesAndBoardRefillsUntilSettled() {
+        var board = Puzzle((0, 6, 3));
+        var stone = board.board[0, 6];
+        Click(2, 7);
+        Click(3, 7);
+        Engine.Run(1.2f);
+        Assert.True(stone == null);
+        Assert.Equal(3ul, board.Score);
+        Engine.Run(20);
+        Assert.False(board.Busy);
+        for (int x = 0; x < 8; x++) {
+            for (int y = 0; y < 8; y++) {
+                Assert.True(board.board[x, y] != null);
+            }
+        }
+        for (int x = 0; x < 8; x++) {
+            for (int y = 0; y < 8; y++) {
+                Assert.False(x < 6 && InRun(board, x, y, 1, 0) || y < 6 && InRun(board, x, y, 0, 1));
+            }
+        }
+    }
+
+    static bool InRun(PuzzleBoard board, int x, int y, int dx, int dy) {
+        var piece = board.board[x, y];
+        return piece.matchable && board.board[x + dx, y + dy].identifier == piece.identifier && board.board[x + 2 * dx, y + 2 * dy].identifier == piece.identifier;
+    }
+
+    [Fact]
+    public void RightClickLogsPositionAndMiddleClickPrintsBoard() {
+        Puzzle((0, 6, 3));
+        var log = new StringWriter();
+        Console.SetOut(log);
+        Click(3, 2, 1);
+        Click(0, 0, 2);
+        var rows = Enumerable.Repeat("P P P P P P P P ", 8).ToArray();
+        rows[6] = "S P P P P P P P ";
+        Assert.Contains("Pos: (3.00, 2.00)", log.ToString());
+        Assert.Contains(string.Join(Environment.NewLine, rows), log.ToString());
     }
 }

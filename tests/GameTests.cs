@@ -153,4 +153,84 @@ public class GameTests {
         Assert.Contains("Pos: (3.00, 2.00)", log.ToString());
         Assert.Contains(string.Join(Environment.NewLine, rows), log.ToString());
     }
+
+    [Fact]
+    public void SceneChangesOnlyToScenesInTheBuildSettings() {
+        Load("Puzzle");
+        var board = GameObject.Find("Board");
+        var manager = GameObject.Find("Application Manager").GetComponent<ApplicationManager>();
+        var log = new StringWriter();
+        Console.SetOut(log);
+        manager.ChangeScene("Nowhere");
+        Engine.Frame();
+        Assert.Contains("'Nowhere' couldn't be loaded", log.ToString());
+        Assert.Same(board, GameObject.Find("Board"));
+        manager.ChangeScene("Basics");
+        Engine.Frame();
+        Assert.True(board == null);
+        Assert.Null(GameObject.Find("Board"));
+        Assert.NotEqual(0, GameObject.Find("Cube A").transform.position.x);
+    }
+
+    [Fact]
+    public void BackgroundEasesOutAndBackForever() {
+        Load("Puzzle");
+        var mover = GameObject.Find("Background").GetComponent<BackgroundMover>();
+        var start = mover.transform.position;
+        Engine.Run(mover.duration - 1f / 60);
+        Near(start + mover.end, mover.transform.position);
+        Engine.Run(mover.duration);
+        Near(start, mover.transform.position);
+        Engine.Run(mover.duration / 4);
+        Near(start + mover.end * 0.0625f, mover.transform.position);
+        Assert.Contains($"gizmo sphere {Color.red} at {mover.transform.position + mover.end} radius 1", Engine.Show());
+    }
+
+    [Fact]
+    public void CubesMoveByOffsetAndBackForever() {
+        Load("Basics");
+        var cubes = new[] { GameObject.Find("Cube A").transform, GameObject.Find("Cube B").transform };
+        Engine.Run(59f / 60);
+        var away = cubes.Select(cube => cube.position).ToArray();
+        Engine.Run(1);
+        for (int i = 0; i < 2; i++) {
+            Near(away[i] - new Vector3(-2, 2, 0), cubes[i].position);
+        }
+        Engine.Run(3);
+        for (int i = 0; i < 2; i++) {
+            Near(away[i], cubes[i].position);
+        }
+    }
+
+    [Fact]
+    public void SequenceRisesTurnsSquashesSlidesAndYoyosHome() {
+        Load("Sequences");
+        var target = GameObject.Find("Target").transform;
+        Engine.Run(59f / 60);
+        Near(new Vector3(3, 2, 0), target.position);
+        Near(new Vector3(0, 135, 0), target.eulerAngles);
+        Near(new Vector3(1, 1, 1), target.localScale);
+        Engine.Run(1);
+        Near(new Vector3(4, 2, 0), target.position);
+        Near(new Vector3(1, 0.2f, 1), target.localScale);
+        Engine.Run(7);
+        Near(new Vector3(0, 0, 0), target.position);
+        Near(new Vector3(0, 0, 0), target.eulerAngles);
+        Near(new Vector3(1, 1, 1), target.localScale);
+    }
+
+    [Fact]
+    public void LogoShakesWithinFifteenDegreesAndReturnsEachLoop() {
+        Load("Puzzle");
+        var logo = GameObject.Find("Logo").GetComponent<Wiggle>();
+        float largest = 0;
+        for (int frame = 1; frame < 120 * logo.duration; frame++) {
+            Engine.Frame();
+            largest = Math.Max(largest, Math.Abs(logo.transform.eulerAngles.z));
+            if (frame % (60 * logo.duration) == 59) {
+                Near(new Vector3(0, 0, 0), logo.transform.eulerAngles);
+            }
+        }
+        Assert.InRange(largest, 1, 15);
+    }
 }

@@ -69,10 +69,11 @@ namespace DG.Tweening {
         internal virtual bool Dead => false;
 
         internal void Advance(float deltaTime) {
-            if (!Dead) {
+            bool dead = Dead;
+            if (!dead) {
                 Goto(elapsed + deltaTime);
             }
-            if (Dead || elapsed >= FullDuration) {
+            if (dead || elapsed >= FullDuration) {
                 DOTween.playing.Remove(this);
             }
         }

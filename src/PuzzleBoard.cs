@@ -66,10 +66,11 @@ public class PuzzleBoard : MonoBehaviour {
 
     public void SpawnBasicPuzzlePieceAtTop(Vector2 _position) {
         PuzzlePiece prefabToSpawn = null;
+        bool takesExistingSpace = false;
         int i = 0;
-        // Redraws until the piece fits across the width and within the first two rows, giving up
-        // after 1000 tries.
-        while(prefabToSpawn == null || _position.x + prefabToSpawn.width > width || _position.y + prefabToSpawn.height > 2) {
+        // Redraws until the piece fits across the width, within the first two rows and in empty
+        // cells, giving up after 1000 tries.
+        while(prefabToSpawn == null || takesExistingSpace || _position.x + prefabToSpawn.width > width || _position.y + prefabToSpawn.height > 2) {
             float spawnChance = Random.Range(0.0f, totalSpawnChanceWeight);
             float sum = 0.0f;
             i++;
@@ -79,6 +80,12 @@ public class PuzzleBoard : MonoBehaviour {
                 if(spawnChance <= sum) {
                     prefabToSpawn = puzzlePiecePrefab;
                     break;
+                }
+            }
+            takesExistingSpace = false;
+            for(int k = 0; k < prefabToSpawn.width && _position.x + k < width; k++) {
+                for(int l = 0; l < prefabToSpawn.height && _position.y + l < height; l++) {
+                    takesExistingSpace |= board[(int)_position.x + k, (int)_position.y + l] != null;
                 }
             }
 
@@ -102,9 +109,8 @@ public class PuzzleBoard : MonoBehaviour {
             bool takesExistingSpace = false;
             foreach(var puzzlePiecePrefab in puzzlePiecePrefabs) {
                 sum += puzzlePiecePrefab.spawnChanceWeight;
-                // The scan stops at the first prefab that does not fit here, so prefabs listed
-                // after it cannot be chosen on that draw.
-                if(_position.x + puzzlePiecePrefab.width > width || _position.y + puzzlePiecePrefab.height > height) {
+                // A drawn prefab that does not fit here is discarded and redrawn.
+                if(spawnChance <= sum && (_position.x + puzzlePiecePrefab.width > width || _position.y + puzzlePiecePrefab.height > height)) {
                     break;
                 }
                 if(spawnChance <= sum) {
@@ -310,9 +316,9 @@ public class PuzzleBoard : MonoBehaviour {
         for(int i = 0; i < width; i++) {
             for(int j = 0; j < height; j++) {
                 if(board[i, j] == null) {
-                    // Rows zero to two are filled with pieces that fit in the top rows, and the
+                    // Rows zero and one are filled with pieces that fit in the top rows, and the
                     // rest use the general spawn.
-                    if(j <= 2) {
+                    if(j < 2) {
                         SpawnBasicPuzzlePieceAtTop(new Vector2(i, j));
                         spawnPerformed = true;
                     } else {

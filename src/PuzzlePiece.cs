@@ -60,7 +60,11 @@ public class PuzzlePiece : MonoBehaviour {
         // Unregistering here keeps a piece destroyed in mid-move from leaving the board busy
         // forever.
         board.UnregisterBusyPiece(this);
-        board.board[(int)position.x, (int)position.y] = null;
+        for (int i = 0; i < width; i++) {
+            for (int j = 0; j < height; j++) {
+                board.board[(int)position.x + i, (int)position.y + j] = null;
+            }
+        }
         if(breakPrefab != null) {
             Instantiate(breakPrefab, transform.position + transform.forward, breakPrefab.transform.rotation);
         }
@@ -107,8 +111,8 @@ public class PuzzlePiece : MonoBehaviour {
     }
 
     public void Swap(PuzzlePiece _piece) {
-        // Returns only when both width and height differ from one.
-        if(width != 1 && height != 1) {
+        // Only single-cell pieces are swapped.
+        if(width != 1 || height != 1 || _piece.width != 1 || _piece.height != 1) {
             return;
         }
         board.RegisterBusyPiece(this);

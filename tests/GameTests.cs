@@ -34,6 +34,11 @@ public class GameTests {
                 Near(new Vector3(1, 1, 1), piece.transform.localScale);
             }
         }
+        // A first prefab two cells wide is passed over at the right edge.
+        board.puzzlePiecePrefabs[0].width = 2;
+        board.board[7, 0].Remove();
+        board.SpawnBasicPuzzlePiece(new Vector2(7, 0));
+        Assert.Equal(1, board.board[7, 0].width);
     }
 
     /// <summary>
@@ -55,9 +60,10 @@ public class GameTests {
         return board;
     }
 
-    static void Place(PuzzleBoard board, int x, int y, int prefab) {
+    static void Place(PuzzleBoard board, int x, int y, int prefab, int width = 1) {
         var piece = UnityEngine.Object.Instantiate(board.puzzlePiecePrefabs[prefab], board.transform, false);
         piece.board = board;
+        piece.width = width;
         piece.MoveToPosition(new Vector2(x, y));
     }
 
@@ -75,6 +81,17 @@ public class GameTests {
         Near(new Vector3(5, 0, 0), a.transform.localPosition);
         Near(new Vector3(4, 0, 0), b.transform.localPosition);
         Assert.False(board.Busy);
+        // A two-wide piece is swapped neither way round.
+        Place(board, 6, 2, 3, 2);
+        PuzzlePiece wide = board.board[6, 2], left = board.board[5, 2];
+        foreach (var (first, second) in new[] { (6, 5), (5, 6) }) {
+            Click(first, 2);
+            Click(second, 2);
+            Engine.Run(1);
+            Assert.Same(left, board.board[5, 2]);
+            Assert.Same(wide, board.board[6, 2]);
+            Assert.Same(wide, board.board[7, 2]);
+        }
     }
 
     [Fact]
@@ -111,6 +128,13 @@ public class GameTests {
         for (int x = 0; x < 3; x++) {
             Near(new Vector3(x, -7, 1), added[x].transform.position);
         }
+        // A two-wide Production3 in the run is one piece and scores once.
+        board = Puzzle();
+        Place(board, 0, 7, 2, 2);
+        Click(2, 7);
+        Click(3, 7);
+        Engine.Run(0.6f);
+        Assert.Equal(2ul, board.Score);
     }
 
     [Fact]
@@ -134,6 +158,16 @@ public class GameTests {
                 Assert.False(x < 6 && InRun(board, x, y, 1, 0) || y < 6 && InRun(board, x, y, 0, 1));
             }
         }
+        // Column 0's top three clear; the refill draws a 2 x 2 piece on most draws, which fits there nowhere.
+        board = Puzzle((0, 0, 2));
+        board.puzzlePiecePrefabs[0].spawnChanceWeight = 0.005f;
+        board.puzzlePiecePrefabs[1].spawnChanceWeight = 1.666f;
+        board.puzzlePiecePrefabs[1].width = board.puzzlePiecePrefabs[1].height = 2;
+        var kept = new[] { board.board[1, 0], board.board[1, 1], board.board[0, 3], board.board[1, 3] };
+        Click(0, 2);
+        Click(1, 2);
+        Engine.Run(3);
+        Assert.All(kept, piece => Assert.True(piece != null));
     }
 
     static bool InRun(PuzzleBoard board, int x, int y, int dx, int dy) {

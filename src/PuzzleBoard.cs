@@ -176,8 +176,7 @@ public class PuzzleBoard : MonoBehaviour {
             yield return null;
         }
 
-        bool changesPerformed = false;
-        changesPerformed = CheckMatches();
+        bool changesPerformed = CheckMatches();
         if(changesPerformed) {
             for(int i = 0; i < width; i++) {
                 for(int j = 0; j < height; j++) {
